@@ -50,19 +50,10 @@ namespace KNmNsuviBD
                     return resultado;
                 }
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
-                object resultado;
-                resultado = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (resultado == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return resultado;
-                }
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -304,13 +295,13 @@ namespace KNmNsuviBD
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException e)
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (Exception e)
             {
@@ -511,15 +502,10 @@ namespace KNmNsuviBD
                 pDataOUT = p_pDataOUT;
                 return resultado;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
                 InicializaServer();
-                object[] p_pDataIN = (object[])pDataIN;
-                int resultado;
-                object[] p_pDataOUT;
-                resultado = com.EjecutarSQL(p_pDataIN, out p_pDataOUT, out pStError);
-                pDataOUT = p_pDataOUT;
-                return resultado;
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

@@ -30,7 +30,7 @@ namespace AppServerStub
             cuenta = user;
             clave = password;
             ServiceHost host = new ServiceHost(typeof(AppServer));
-            host.AddServiceEndpoint(typeof(IAppServerWcf), new NetTcpBinding(SecurityMode.None),
+            host.AddServiceEndpoint(typeof(IAppServerWcf), new NetTcpBinding(SecurityMode.Transport),
                 "net.tcp://localhost:" + port + "/" + typeof(IAppServerWcf).Name);
             host.Open();
             return host;

@@ -1,6 +1,9 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
+using System.Threading.Tasks;
 using AppServerStub;
 using KNmNsuviBD;
 using Xunit;
@@ -51,6 +54,19 @@ namespace KNmNsuviBD.Tests
             return server.AS_GetRecords(provider, count, out recsOut, 0, null, ref param, ref owner);
         }
 
+        // The stand-in holds its store for two seconds while the call waits one for its reply; the server
+        // then does the work of the call that timed out.
+        void TimesOut(Action call)
+        {
+            object com = typeof(ComAppServer).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+            ((IContextChannel)com).OperationTimeout = TimeSpan.FromSeconds(1);
+            object store = typeof(AppServer).GetField("Store", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Task hold = Task.Run(() => { lock (store) Thread.Sleep(2000); });
+            Thread.Sleep(200);
+            Assert.Throws<COMException>(call);
+            hold.Wait();
+        }
+
         [Fact]
         public void ProgramLogin_AcceptsTheAccountAndRejectsAWrongPassword()
         {
@@ -60,6 +76,8 @@ namespace KNmNsuviBD.Tests
             Assert.Equal("Usuario o clave no válidos", error);
             Assert.Equal(0, Login("secreta", out dataOut, out error));
             Assert.Equal(new object[] { "ana" }, (object[])dataOut);
+            host.Close();
+            Assert.Equal(1, server.ProgramLogin(new object[] { "ana", "secreta" }, out dataOut, out error));
         }
 
         [Fact]
@@ -79,6 +97,7 @@ namespace KNmNsuviBD.Tests
             Assert.Equal(0, errors);
             Assert.Equal("2;Otro", Apply("clientes", "2;Otro\n3;Eva", out errors));
             Assert.Equal(1, errors);
+            TimesOut(() => Apply("clientes", "3;Eva", out errors));
         }
 
         [Fact]
@@ -159,6 +178,7 @@ namespace KNmNsuviBD.Tests
             Assert.Equal(new object[] { "1;Jefe" }, (object[])dataOut);
             Assert.Equal(1, server.EjecutarSQL(new object[] { "DROP TABLE cargos" }, out dataOut, out error));
             Assert.Equal("Sentencia no soportada: DROP TABLE cargos", error);
+            TimesOut(() => server.EjecutarSQL(new object[] { "select * from cargos" }, out dataOut, out error));
         }
 
         [Fact]
@@ -172,6 +192,8 @@ namespace KNmNsuviBD.Tests
             Restart("secreta");
             object dataOut;
             string error;
+            // Mono reports the lost connection as a timeout: the statement is not resent, but the next one goes through.
+            Assert.Throws<COMException>(() => server.EjecutarSQL(new object[] { "SELECT * FROM turnos" }, out dataOut, out error));
             Assert.Equal(0, server.EjecutarSQL(new object[] { "SELECT * FROM turnos" }, out dataOut, out error));
             Restart("cambiada");
             COMException e = Assert.Throws<COMException>(() => Read("turnos", -1, DBNull.Value, out n));
