@@ -5,7 +5,6 @@ using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
 using AppServerStub;
-using KNmNsuviBD;
 using Xunit;
 
 namespace KNmNsuviBD.Tests
