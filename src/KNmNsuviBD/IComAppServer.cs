@@ -7,7 +7,7 @@ namespace KNmNsuviBD
     [ComVisible(true)]
     public interface IComAppServer
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
