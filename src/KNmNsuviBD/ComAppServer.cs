@@ -430,8 +430,7 @@ namespace KNmNsuviBD
             try
             {
                 object[] p_pDataIN = (object[])pDataIN;
-                int resultado = com.GenerarRMT(p_pDataIN);
-                return resultado;
+                return com.GenerarRMT(p_pDataIN);
             }
             catch (FaultException e)
             {
@@ -480,11 +479,11 @@ namespace KNmNsuviBD
         {
             try
             {
-                object[] pDataOUT_1;
+                object[] p_pDataOUT;
                 int resultado;
                 object[] p_pDataIN = (object[])pDataIN;
-                resultado = com.EjecutarSQL(p_pDataIN, out pDataOUT_1, out pStError);
-                pDataOUT = pDataOUT_1;
+                resultado = com.EjecutarSQL(p_pDataIN, out p_pDataOUT, out pStError);
+                pDataOUT = p_pDataOUT;
                 return resultado;
             }
             catch (FaultException e)
